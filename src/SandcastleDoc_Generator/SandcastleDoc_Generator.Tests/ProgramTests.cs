@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace SandcastleDoc_Generator.Tests
@@ -30,6 +31,35 @@ namespace SandcastleDoc_Generator.Tests
                 process.WaitForExit();
                 return (process.ExitCode, output);
             }
+        }
+
+        [Fact]
+        public void CreateShfbprojListsEachDllThatHasItsXmlDoc()
+        {
+            var dir = NewTempFolder();
+            var binRelease = Path.Combine(dir, "MyLib", "bin", "Release");
+            Directory.CreateDirectory(binRelease);
+            foreach (var file in new[] { "MyLib.Core.dll", "MyLib.Core.xml", "MyLib.Util.dll", "MyLib.Util.xml", "MyLib.NoDoc.dll", "Other.dll", "Other.xml" })
+            {
+                File.WriteAllText(Path.Combine(binRelease, file), "");
+            }
+            // The shipped template, copied beside the source folder so that its path holds no '-'.
+            var template = Path.Combine(dir, "SandcastleTemplate.shfbproj");
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "Template", "SandcastleTemplate.shfbproj"), template);
+
+            var result = Run("-CommandType", "CreateShfbproj", "-SourceProjectPath", dir, "-SandcastleTemplatePath", template, "-ConfigType", "Release", "-DllFolderName", "MyLib", "-DllStartWith", "MyLib");
+
+            Assert.Equal(0, result.ExitCode);
+            var written = File.ReadAllText(Path.Combine(dir, "SandcastleDoc.shfbproj"));
+            var sources = written.Split('\n').Select(line => line.Trim()).Where(line => line.StartsWith("<DocumentationSource ")).OrderBy(line => line, StringComparer.Ordinal);
+            Assert.Equal(new[]
+            {
+                @"<DocumentationSource sourceFile=""MyLib\bin\Release\MyLib.Core.dll"" />",
+                @"<DocumentationSource sourceFile=""MyLib\bin\Release\MyLib.Core.xml"" />",
+                @"<DocumentationSource sourceFile=""MyLib\bin\Release\MyLib.Util.dll"" />",
+                @"<DocumentationSource sourceFile=""MyLib\bin\Release\MyLib.Util.xml"" />",
+            }, sources);
+            Assert.DoesNotContain("{DocumentationSource}", written);
         }
 
         [Fact]

@@ -154,7 +154,7 @@ namespace SandcastleDoc_Generator
 
         private static List<string> ScanProjectDLL(string projectPath, string dllFolderName, string dllStartWith, string configType)
         {
-            var dllPath = $"{projectPath}\\{dllFolderName}\\{"bin"}\\{configType}";
+            var dllPath = Path.Combine(projectPath, dllFolderName, "bin", configType);
             var files = Directory.EnumerateFiles(dllPath, "*", SearchOption.TopDirectoryOnly);
             var pattern = new Regex(string.Format(@"^({0})", dllStartWith));
             List<string> filesList = new List<string>();

@@ -8,18 +8,20 @@ namespace SandcastleDoc_Generator.Tests
 {
     public class ProgramTests
     {
-        // The parser splits its arguments at every '-', so the temporary folder's name holds none.
+        // The temporary folder's name holds a '-', as many paths do.
         private static string NewTempFolder()
         {
-            var dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            var dir = Path.Combine(Path.GetTempPath(), "sandcastle-" + Path.GetRandomFileName());
             Directory.CreateDirectory(dir);
             return dir;
         }
 
-        // Runs the built program as a child process, since SetParameter calls Environment.Exit.
+        // Runs the built program as a child process, since SetParameter calls Environment.Exit,
+        // under a Turkish culture, where "i".ToUpper() is not "I".
         private static (int ExitCode, string Output) Run(params string[] args)
         {
             var startInfo = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+            startInfo.Environment["LC_ALL"] = "tr_TR.UTF-8";
             startInfo.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "SandcastleDoc_Generator.dll"));
             foreach (var arg in args)
             {
@@ -43,14 +45,15 @@ namespace SandcastleDoc_Generator.Tests
             {
                 File.WriteAllText(Path.Combine(binRelease, file), "");
             }
-            // The shipped template, copied beside the source folder so that its path holds no '-'.
-            var template = Path.Combine(dir, "SandcastleTemplate.shfbproj");
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "Template", "SandcastleTemplate.shfbproj"), template);
+            var template = Path.Combine(AppContext.BaseDirectory, "Template", "SandcastleTemplate.shfbproj");
 
-            var result = Run("-CommandType", "CreateShfbproj", "-SourceProjectPath", dir, "-SandcastleTemplatePath", template, "-ConfigType", "Release", "-DllFolderName", "MyLib", "-DllStartWith", "MyLib");
+            var args = new[] { "-CommandType", "CreateShfbproj", "-SourceProjectPath", dir, "-SandcastleTemplatePath", template, "-ConfigType", "Release", "-DllFolderName", "MyLib", "-DllStartWith", "MyLib" };
+            var shfbproj = Path.Combine(dir, "SandcastleDoc.shfbproj");
+
+            var result = Run(args);
 
             Assert.Equal(0, result.ExitCode);
-            var written = File.ReadAllText(Path.Combine(dir, "SandcastleDoc.shfbproj"));
+            var written = File.ReadAllText(shfbproj);
             var sources = written.Split('\n').Select(line => line.Trim()).Where(line => line.StartsWith("<DocumentationSource ")).OrderBy(line => line, StringComparer.Ordinal);
             Assert.Equal(new[]
             {
@@ -60,6 +63,13 @@ namespace SandcastleDoc_Generator.Tests
                 @"<DocumentationSource sourceFile=""MyLib\bin\Release\MyLib.Util.xml"" />",
             }, sources);
             Assert.DoesNotContain("{DocumentationSource}", written);
+
+            // A project file that cannot be written is reported as a failure.
+            File.Delete(shfbproj);
+            Directory.CreateDirectory(shfbproj);
+            result = Run(args);
+            Assert.NotEqual(0, result.ExitCode);
+            Assert.Contains("WriteShfbproj failed!!", result.Output);
         }
 
         [Fact]

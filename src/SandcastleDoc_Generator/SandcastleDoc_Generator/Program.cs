@@ -20,7 +20,7 @@ namespace SandcastleDoc_Generator
         {
             var parameter = string.Join(" ", args);
             Console.WriteLine("Parameter : " + parameter);
-            var argsDict = PreProcessArgsToDict(parameter.Split('-').Where(p => p.Length > 0).ToList());
+            var argsDict = PreProcessArgsToDict((" " + parameter).Split(" -").Where(p => p.Length > 0).ToList());
             SetParameter(argsDict);
             if (_commadType.ToUpper() == "CREATESHFBPROJ")
             {
@@ -34,7 +34,11 @@ namespace SandcastleDoc_Generator
                 var shfbProjTemplate = ReadTemplate(_sandcastleTemplatePath);
                 Console.WriteLine("shfbProjContent");
                 var shfbprojPath = Path.Combine(_sourceProject, "SandcastleDoc.shfbproj");
-                WriteShfbproj(shfbProjTemplate, docSourceStr, shfbprojPath);
+                if (!WriteShfbproj(shfbProjTemplate, docSourceStr, shfbprojPath))
+                {
+                    Console.WriteLine("WriteShfbproj failed!!");
+                    Environment.Exit(-1);
+                }
             }
 
             if (_commadType.ToUpper() == "DELETESHFBPROJ")
@@ -52,7 +56,7 @@ namespace SandcastleDoc_Generator
                 var para = args[i];
                 Console.WriteLine(para);
                 var sparatorIndex = para.IndexOf(' ');
-                var paraKeyStr = para.Substring(0, sparatorIndex).ToUpper().Trim();
+                var paraKeyStr = para.Substring(0, sparatorIndex).ToUpperInvariant().Trim();
                 var paraValueStr = para.Substring(sparatorIndex, para.Length - paraKeyStr.Length).Trim();
                 result.Add(paraKeyStr, paraValueStr);
             }

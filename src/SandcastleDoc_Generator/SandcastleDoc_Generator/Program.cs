@@ -14,7 +14,7 @@ namespace SandcastleDoc_Generator
         private static string _sandcastleTemplatePath = null;
         private static string _configType = null;
         private static string _dllStartWith = null;
-        private static string _commadType = null;
+        private static string _commandType = null;
         private static string _shfbprojPath = null;
         static void Main(string[] args)
         {
@@ -22,7 +22,7 @@ namespace SandcastleDoc_Generator
             Console.WriteLine("Parameter : " + parameter);
             var argsDict = PreProcessArgsToDict((" " + parameter).Split(" -").Where(p => p.Length > 0).ToList());
             SetParameter(argsDict);
-            if (_commadType.ToUpper() == "CREATESHFBPROJ")
+            if (_commandType.ToUpper() == "CREATESHFBPROJ")
             {
                 Console.WriteLine("ScanProjectDLL");
                 var dllsAndXmls = ScanProjectDLL(_sourceProject, _dllFolderName, _dllStartWith, _configType).Where(p => p.ToUpper().EndsWith("DLL") || p.ToUpper().EndsWith("XML")).ToList();
@@ -41,7 +41,7 @@ namespace SandcastleDoc_Generator
                 }
             }
 
-            if (_commadType.ToUpper() == "DELETESHFBPROJ")
+            if (_commandType.ToUpper() == "DELETESHFBPROJ")
             {
                 _shfbprojPath = Path.Combine(_sourceProject, "SandcastleDoc.shfbproj");
                 DeleteShfbproj(_shfbprojPath);
@@ -55,9 +55,9 @@ namespace SandcastleDoc_Generator
             {
                 var para = args[i];
                 Console.WriteLine(para);
-                var sparatorIndex = para.IndexOf(' ');
-                var paraKeyStr = para.Substring(0, sparatorIndex).ToUpperInvariant().Trim();
-                var paraValueStr = para.Substring(sparatorIndex, para.Length - paraKeyStr.Length).Trim();
+                var separatorIndex = para.IndexOf(' ');
+                var paraKeyStr = para.Substring(0, separatorIndex).ToUpperInvariant().Trim();
+                var paraValueStr = para.Substring(separatorIndex, para.Length - paraKeyStr.Length).Trim();
                 result.Add(paraKeyStr, paraValueStr);
             }
             return result;
@@ -67,7 +67,7 @@ namespace SandcastleDoc_Generator
         {
             if (argsDict.Keys.Contains("COMMANDTYPE"))
             {
-                _commadType = argsDict["COMMANDTYPE"];
+                _commandType = argsDict["COMMANDTYPE"];
             }
             else
             {
@@ -83,47 +83,47 @@ namespace SandcastleDoc_Generator
                 Console.WriteLine("Lose SourceProjectPath!!");
                 Environment.Exit(-1);
             }
-            if (argsDict.Keys.Contains("SANDCASTLETEMPLATEPATH") && _commadType.ToUpper() == "CREATESHFBPROJ")
+            if (argsDict.Keys.Contains("SANDCASTLETEMPLATEPATH") && _commandType.ToUpper() == "CREATESHFBPROJ")
             {
                 _sandcastleTemplatePath = argsDict["SANDCASTLETEMPLATEPATH"];
             }
-            else if (!argsDict.Keys.Contains("SANDCASTLETEMPLATEPATH") && _commadType.ToUpper() == "CREATESHFBPROJ")
+            else if (!argsDict.Keys.Contains("SANDCASTLETEMPLATEPATH") && _commandType.ToUpper() == "CREATESHFBPROJ")
             {
                 Console.WriteLine("Lose SandcastleTemplatePath!!");
                 Environment.Exit(-1);
             }
-            if (argsDict.Keys.Contains("CONFIGTYPE") && _commadType.ToUpper() == "CREATESHFBPROJ")
+            if (argsDict.Keys.Contains("CONFIGTYPE") && _commandType.ToUpper() == "CREATESHFBPROJ")
             {
                 _configType = argsDict["CONFIGTYPE"];
             }
-            else if (!argsDict.Keys.Contains("CONFIGTYPE") && _commadType.ToUpper() == "CREATESHFBPROJ")
+            else if (!argsDict.Keys.Contains("CONFIGTYPE") && _commandType.ToUpper() == "CREATESHFBPROJ")
             {
                 Console.WriteLine("Lose ConfigType!!");
                 Environment.Exit(-1);
             }
-            if (argsDict.Keys.Contains("DLLFOLDERNAME") && _commadType.ToUpper() == "CREATESHFBPROJ")
+            if (argsDict.Keys.Contains("DLLFOLDERNAME") && _commandType.ToUpper() == "CREATESHFBPROJ")
             {
                 _dllFolderName = argsDict["DLLFOLDERNAME"];
             }
-            else if (!argsDict.Keys.Contains("DLLFOLDERNAME") && _commadType.ToUpper() == "CREATESHFBPROJ")
+            else if (!argsDict.Keys.Contains("DLLFOLDERNAME") && _commandType.ToUpper() == "CREATESHFBPROJ")
             {
                 Console.WriteLine("Lose DllFolderName!!");
                 Environment.Exit(-1);
             }
-            if (argsDict.Keys.Contains("DLLSTARTWITH") && _commadType.ToUpper() == "CREATESHFBPROJ")
+            if (argsDict.Keys.Contains("DLLSTARTWITH") && _commandType.ToUpper() == "CREATESHFBPROJ")
             {
                 _dllStartWith = argsDict["DLLSTARTWITH"];
             }
-            else if (!argsDict.Keys.Contains("DLLSTARTWITH") && _commadType.ToUpper() == "CREATESHFBPROJ")
+            else if (!argsDict.Keys.Contains("DLLSTARTWITH") && _commandType.ToUpper() == "CREATESHFBPROJ")
             {
                 Console.WriteLine("Lose DllStartWith!!");
                 Environment.Exit(-1);
             }
-            if (argsDict.Keys.Contains("SHFBPROJPATH") && _commadType.ToUpper() == "DELETESHFBPROJ")
+            if (argsDict.Keys.Contains("SHFBPROJPATH") && _commandType.ToUpper() == "DELETESHFBPROJ")
             {
                 _shfbprojPath = argsDict["SHFBPROJPATH"];
             }
-            else if (!argsDict.Keys.Contains("SHFBPROJPATH") && _commadType.ToUpper() == "DELETESHFBPROJ")
+            else if (!argsDict.Keys.Contains("SHFBPROJPATH") && _commandType.ToUpper() == "DELETESHFBPROJ")
             {
                 Console.WriteLine("Lose ShfbprojPath!!");
                 Environment.Exit(-1);
@@ -197,12 +197,12 @@ namespace SandcastleDoc_Generator
             return sb.ToString();
         }
 
-        private static bool WriteShfbproj(string oriCntent, string replaceContent, string shfbprojPath)
+        private static bool WriteShfbproj(string originalContent, string replaceContent, string shfbprojPath)
         {
             bool isSuccess = false;
             try
             {
-                var outputReplaceContent = oriCntent.Replace("{DocumentationSource}", replaceContent);
+                var outputReplaceContent = originalContent.Replace("{DocumentationSource}", replaceContent);
                 using (StreamWriter output = new StreamWriter(shfbprojPath, false))
                 {
                     output.WriteLine(outputReplaceContent);
